@@ -185,7 +185,7 @@ namespace KT20
                         }
                         SignatureR001 = SignatureR001 + (char)value;
                     }
-                    if (SignatureR001 == "NORNEREN")
+                    if (SignatureR001 == new string(new char[] { (char)0x4B, (char)0x49, (char)0x4D, (char)0x4F }))
                     {
                         if (ReadPageCRC(_mem, 6, false, Buffer, 0))
                         {
@@ -360,6 +360,7 @@ namespace KT20
                             alarmEnabled = true;
                 }
 
+                _alarmeActive = alarmEnabled;
                 Voie.SeuilHaut.Activer = alarmEnabled;
                 Voie.SeuilBas.Activer = alarmEnabled;
                 Voie.SeuilHaut.Valeur = System.Convert.ToSingle(Owc41GetTemperatureAlarm(_Container41, 1, _etat));
@@ -510,7 +511,7 @@ namespace KT20
                     _campagne.DateDepart = new DateTime(1970, 1, 1).AddMilliseconds(DebutEnregistrement.getTimeInMillis()).ToLocalTime();
                 }
 
-                if (_Container21.getFlag(0x214, 0x08, _etat))
+                if (_Container21.getFlag(0x20E, 0x08, _etat))
                 {
                     _campagne.ConditionArret = Protocoles.Norneren.Module_Kistock2015.ConditionArret.ECRASEMENT_DONNEES;
                 }
@@ -534,6 +535,7 @@ namespace KT20
                     _campagne.DateDepart = origineKT20.ToLocalTime().AddMinutes(delayD + 1);
                 }
 
+                _alarmeActive = false;
                 if (_Container21.hasTemperatureAlarms())
                 {
                     if (_Container21.getFlag(0x20E, 4))
@@ -559,15 +561,18 @@ namespace KT20
 
                 Voie.SeuilBas.Activer = _alarmeActive;
                 Voie.SeuilHaut.Activer = _alarmeActive;
-                // Alarm type 4 is read as the low threshold and 2 as the high one, the same bit
-                // values as the low and high search flags.
-                Voie.SeuilBas.Valeur = System.Convert.ToSingle(_Container21.getTemperatureAlarm(4, _etat));
-                Voie.SeuilHaut.Valeur = System.Convert.ToSingle(_Container21.getTemperatureAlarm(2, _etat));
+                // Alarm type 0 is the low threshold and 1 the high one, as they are written.
+                Voie.SeuilBas.Valeur = System.Convert.ToSingle(_Container21.getTemperatureAlarm(0, _etat));
+                Voie.SeuilHaut.Valeur = System.Convert.ToSingle(_Container21.getTemperatureAlarm(1, _etat));
                 float valf = System.Convert.ToSingle(Math.Round((Voie.SeuilHaut.Valeur / 5f), 1));
                 Voie.SeuilHaut.Valeur = valf * 5f;
                 valf = System.Convert.ToSingle(Math.Round((Voie.SeuilBas.Valeur / 5f), 1));
                 Voie.SeuilBas.Valeur = valf * 5f;
             }
+
+            // The offset taken off the thresholds when they were written is added back.
+            base.Campagne.Voies[0].SeuilBas.Valeur += _offsetCampagne;
+            base.Campagne.Voies[0].SeuilHaut.Valeur += _offsetCampagne;
 
             // Thresholds are read in Celsius. They are converted here only when the channel unit
             // is Fahrenheit, so callers get them in the campaign unit.
@@ -662,8 +667,8 @@ namespace KT20
                 pageData = new sbyte[4];
                 // Bytes 0 and 2 of the offset block are the two slots that LireConfiguration reads
                 // as campaign offset and current offset.
-                pageData[0] = System.Convert.ToSByte(_offsetActuel);
-                pageData[2] = System.Convert.ToSByte(_offsetActuel);
+                pageData[0] = System.Convert.ToSByte(_offsetActuel * 10);
+                pageData[2] = System.Convert.ToSByte(_offsetActuel * 10);
                 Mem.write(224, pageData, 0, pageData.Length); // Temperature Offsets = 0x0E0
                 // The device is read again so the flag and alarm edits below apply to current
                 // register contents before writeDevice.
@@ -776,8 +781,8 @@ namespace KT20
 
                 //Écriture de l'offset
                 pageData = new sbyte[4];
-                pageData[0] = System.Convert.ToSByte(_offsetActuel);
-                pageData[2] = System.Convert.ToSByte(_offsetActuel);
+                pageData[0] = System.Convert.ToSByte(_offsetActuel * 10);
+                pageData[2] = System.Convert.ToSByte(_offsetActuel * 10);
                 Mem.write(224, pageData, 0, pageData.Length); // Temperature Offsets = 0x0E0
 
                 _etat = _Container21.readDevice();
@@ -863,6 +868,11 @@ namespace KT20
                         {
                             Pt.Valeur = minTemperature;
                         }
+                        if (_campagne.Voies[0].Unite.Code == Protocoles.Norneren.Module.Unites.DEGRE_FAHRENHEIT)
+                        {
+                            Campagnes.Conversion convert = new Campagnes.Conversion(new Campagnes.Unite(Protocoles.Norneren.Module.Unites.DEGRE_CELSIUS), _campagne.Voies[0].Unite);
+                            Pt.Valeur = convert.ConvertirValeur(Pt.Valeur);
+                        }
                         // Samples are taken as evenly spaced from DateDepart, with the interval in
                         // seconds.
                         Pt.DateHeure = _campagne.DateDepart.AddSeconds(i * _campagne.IntervalleEnregistrement);
@@ -902,8 +912,6 @@ namespace KT20
 
                         Pt.DateHeure = missionStartDate.AddSeconds(i * _campagne.IntervalleEnregistrement);
                         Pt.Valeur = System.Convert.ToSingle(localTemperature);
-                        // Only this DS1921 path converts samples to Fahrenheit. The
-                        // OneWireContainer41 path keeps the decoded value.
                         if (_campagne.Voies[0].Unite.Code == Protocoles.Norneren.Module.Unites.DEGRE_FAHRENHEIT)
                         {
                             Campagnes.Conversion convert = new Campagnes.Conversion(new Campagnes.Unite(Protocoles.Norneren.Module.Unites.DEGRE_CELSIUS), _campagne.Voies[0].Unite);
