@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Campagnes;
+using com.dalsemi.onewire;
 using Produits;
 using Xunit;
 using static Protocoles.Norneren.Module;
@@ -111,7 +112,7 @@ namespace KT20.Tests
         }
     }
 
-    public class Campagnes : Banc
+    public class Releves : Banc
     {
         // Offset de 2 degrés ajouté, 100 °C ramené à 85 °C, en °F.
         [Theory]
@@ -190,7 +191,7 @@ namespace KT20.Tests
             Configurer(modele, c => c.Voies[0].Unite.Code = Unites.DEGRE_FAHRENHEIT);
             _bouton.Temperature = 23.3;
             Assert.Equal(74.3f, _kt20.LirePointDirect()[0].Valeur, 0.01f);
-            Dispose();
+            OneWireAccessProvider.getDefaultAdapter().Retirer(_bouton);
             Assert.True(float.IsNaN(_kt20.LirePointDirect()[0].Valeur));
             Assert.Equal(Resultat.KO_Communication, _kt20.LireConfiguration());
         }
