@@ -939,8 +939,8 @@ namespace KT20
 
             try
             {
-                // The device is told to stop only when the campaign is in progress. The state
-                // becomes stopped anyway, exceptions are swallowed and OK is always returned.
+                // The device is told to stop only when the campaign is in progress. A failed stop
+                // leaves the state as it was and returns KO_Communication.
                 if (_campagne.Etat == Protocoles.Norneren.Module_Kistock2015.EtatCampagne.EN_COURS)
                 {
                     if (_container is com.dalsemi.onewire.container.OneWireContainer41)
@@ -958,6 +958,7 @@ namespace KT20
             }
             catch (Exception)
             {
+                rResultat = Resultat.KO_Communication;
             }
             return rResultat;
         }
@@ -1081,7 +1082,7 @@ namespace KT20
                 {
                     cpt++;
                     if (cpt >= nbreEssais)
-                        break;
+                        throw;
                 }
             }
             return ret;
@@ -1105,7 +1106,7 @@ namespace KT20
                 {
                     cpt++;
                     if (cpt >= nbreEssais)
-                        break;
+                        throw;
                 }
             }
             return ret;
