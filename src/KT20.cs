@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.IO;
 using com.dalsemi.onewire;
 using com.dalsemi.onewire.adapter;
@@ -118,9 +117,9 @@ namespace KT20
                 // returns only one of those parts.
                 _adapter.targetFamily(
                     new sbyte[]{
-                        System.Convert.ToSByte(0x21), // family code for the DS1921
-                        System.Convert.ToSByte(0x41), // family code for the DS1922L/T
-                        System.Convert.ToSByte(0x28)  // family code for the DS28EA00
+                        0x21, // family code for the DS1921
+                        0x41, // family code for the DS1922L/T
+                        0x28  // family code for the DS28EA00
                         });
                 // The exclusive lock stays held until Close, which only EcrireConfiguration calls.
                 _adapter.beginExclusive(true);
@@ -289,8 +288,8 @@ namespace KT20
 
             Voie.Enregistrer = true;
             Voie.NumeroVoie = 1;
-            Voie.CodeSonde = (int)base.Code;
-            Voie.CodeAppareil = (int)base.Code;
+            Voie.CodeSonde = base.Code;
+            Voie.CodeAppareil = base.Code;
 
             // 72 is the same marker the write path stores at position 15 for Fahrenheit. Any other
             // value is read as Celsius.
@@ -352,11 +351,11 @@ namespace KT20
                 {
                     // Bits 0x01 and 0x02 of register 0x210 are read as the high and low alarm
                     // enables. Either one turns on both thresholds.
-                    if (_Container41.getFlag(0x210, System.Convert.ToSByte(0x01))) // High temperature alarm enabled.
+                    if (_Container41.getFlag(0x210, 0x01)) // High temperature alarm enabled.
                         alarmEnabled = true;
 
                     if (!alarmEnabled)
-                        if (_Container41.getFlag(0x210, System.Convert.ToSByte(0x02))) // Low temperature alarm enabled.
+                        if (_Container41.getFlag(0x210, 0x02)) // Low temperature alarm enabled.
                             alarmEnabled = true;
                 }
 
@@ -375,8 +374,8 @@ namespace KT20
 
                 int ReadedValue1;
                 int ReadedValue2;
-                ReadedValue1 = System.Convert.ToInt32(Owc41ReadByte(_Container41, (int)0x206).ToString());
-                ReadedValue2 = System.Convert.ToInt32(Owc41ReadByte(_Container41, (int)0x207).ToString());
+                ReadedValue1 = Owc41ReadByte(_Container41, 0x206);
+                ReadedValue2 = Owc41ReadByte(_Container41, 0x207);
                 if (ReadedValue1 < 0)
                     ReadedValue1 = 256 + ReadedValue1;
                 if (ReadedValue2 < 0)
@@ -384,7 +383,7 @@ namespace KT20
 
                 // Bit 0x02 of 0x212 decides whether the stored interval is in seconds or in
                 // minutes. The minutes case is multiplied by 60 below.
-                if (_Container41.getFlag(0x212, System.Convert.ToSByte(0x02))) //MemoryClearedFlag in seconds
+                if (_Container41.getFlag(0x212, 0x02)) //MemoryClearedFlag in seconds
                 {
                     // The interval is 16-bit little-endian: low byte at 0x206, high byte at 0x207.
                     // Example: 0x2C and 0x01 give 44 + 256 = 300.
@@ -397,7 +396,7 @@ namespace KT20
                     _campagne.IntervalleMesure = _campagne.IntervalleEnregistrement;
                 }
 
-                Voie.CodeSonde = (int)base.Code;
+                Voie.CodeSonde = base.Code;
                 // The count is capped at NombreValeursMax, set by RecupNomNORNEREN during
                 // Identifier, so the value array never exceeds device capacity.
                 _campagne.NbPoints = Convert.ToUInt32(Math.Min(_campagne.NombreValeursMax, _Container41.getMissionSampleCount(0)));
@@ -415,9 +414,9 @@ namespace KT20
                 DateTime origineKT20 = origine.AddMilliseconds(_Container41.getClock(_etat));
 
                 int delayC = 0, delayD = 0, missionStartDelay = 0;
-                delayC = System.Convert.ToInt32(Owc41ReadByte(_Container41, (int)0x216).ToString());
-                delayD = System.Convert.ToInt32(Owc41ReadByte(_Container41, (int)0x217).ToString());
-                missionStartDelay = System.Convert.ToInt32(Owc41ReadByte(_Container41, (int)0x218).ToString());
+                delayC = Owc41ReadByte(_Container41, 0x216);
+                delayD = Owc41ReadByte(_Container41, 0x217);
+                missionStartDelay = Owc41ReadByte(_Container41, 0x218);
                 if (delayC < 0)
                 {
                     delayC = 256 + delayC;
@@ -483,7 +482,7 @@ namespace KT20
                 if (MissionSampleRate < 0) MissionSampleRate = 256 + MissionSampleRate;
                 _campagne.IntervalleEnregistrement = MissionSampleRate * 60; // LireIntervalleMesure() retourne des minutes
 
-                Voie.CodeSonde = (int)base.Code;
+                Voie.CodeSonde = base.Code;
                 _campagne.NbPoints = Convert.ToUInt32(Math.Min(_campagne.NombreValeursMax, _Container21.getMissionSamplesCounter(_etat)));
                 _campagne.MethodeEnregistrement = Protocoles.Norneren.Module_Kistock2015.ModeEnregistrement.FIXE;
                 _campagne.ConditionDepart = Protocoles.Norneren.Module_Kistock2015.ConditionDepart.BOUTON;
@@ -521,8 +520,8 @@ namespace KT20
                 }
 
                 int delayC, delayD;
-                delayC = System.Convert.ToInt32(_Container21.readByte(0x212));
-                delayD = System.Convert.ToInt32(_Container21.readByte(0x213));
+                delayC = _Container21.readByte(0x212);
+                delayD = _Container21.readByte(0x213);
                 if (delayC < 0) delayC = 256 + delayC;
                 if (delayD < 0) delayD = 256 + delayD;
                 // The DS1921 start delay is 16-bit little-endian at 0x212 (low) and 0x213 (high),
@@ -728,7 +727,7 @@ namespace KT20
 
                 _etat = _Container21.readDevice();
                 // The status register is written with 0xC0 before the pages are rewritten.
-                _Container21.writeByte(0x214, System.Convert.ToSByte(unchecked((sbyte)0xC0)));
+                _Container21.writeByte(0x214, unchecked((sbyte)0xC0));
 
                 MemoryBankList = _container.getMemoryBanks();
                 Mem = MemoryBankList.nextElement() as com.dalsemi.onewire.container.PagedMemoryBank; // Memory
@@ -790,15 +789,15 @@ namespace KT20
                 // overwrite stop condition.
                 _Container21.setFlag(0x20E, 0x08, _campagne.ConditionArret == Protocoles.Norneren.Module_Kistock2015.ConditionArret.ECRASEMENT_DONNEES, _etat);
 
-                _Container21.setTemperatureAlarm(1, System.Convert.ToDouble(_campagne.Voies[0].SeuilHaut.Valeur - _offsetActuel), _etat);
-                _Container21.setFlag(0x20E, System.Convert.ToSByte(CONTROL_REGISTER_BITS_DS1921.TEMP_HIGH_SEARCH_FLAG), _campagne.Voies[0].SeuilHaut.Activer, _etat);
+                _Container21.setTemperatureAlarm(1, _campagne.Voies[0].SeuilHaut.Valeur - _offsetActuel, _etat);
+                _Container21.setFlag(0x20E, (sbyte)CONTROL_REGISTER_BITS_DS1921.TEMP_HIGH_SEARCH_FLAG, _campagne.Voies[0].SeuilHaut.Activer, _etat);
                 // The latched high and low flags are cleared so a new mission does not start with
                 // old alarm state.
-                _Container21.setFlag(0x214, System.Convert.ToSByte(STATUS_REGISTER_BITS_DS1921.TEMPERATURE_HIGH_FLAG), false, _etat); //TemperatureHighFlag = 0x2;
+                _Container21.setFlag(0x214, (sbyte)STATUS_REGISTER_BITS_DS1921.TEMPERATURE_HIGH_FLAG, false, _etat); //TemperatureHighFlag = 0x2;
 
-                _Container21.setTemperatureAlarm(0, System.Convert.ToDouble(_campagne.Voies[0].SeuilBas.Valeur - _offsetActuel), _etat);
-                _Container21.setFlag(0x20E, System.Convert.ToSByte(CONTROL_REGISTER_BITS_DS1921.TEMP_LOW_SEARCH_FLAG), _campagne.Voies[0].SeuilBas.Activer, _etat);
-                _Container21.setFlag(0x214, System.Convert.ToSByte(STATUS_REGISTER_BITS_DS1921.TEMPERATURE_LOW_FLAG), false, _etat); //TemperatureLowFlag = 0x4;
+                _Container21.setTemperatureAlarm(0, _campagne.Voies[0].SeuilBas.Valeur - _offsetActuel, _etat);
+                _Container21.setFlag(0x20E, (sbyte)CONTROL_REGISTER_BITS_DS1921.TEMP_LOW_SEARCH_FLAG, _campagne.Voies[0].SeuilBas.Activer, _etat);
+                _Container21.setFlag(0x214, (sbyte)STATUS_REGISTER_BITS_DS1921.TEMPERATURE_LOW_FLAG, false, _etat); //TemperatureLowFlag = 0x4;
 
                 // The device clock is set to UTC milliseconds since 1970, which LireConfiguration
                 // converts back with ToLocalTime.
@@ -815,7 +814,7 @@ namespace KT20
 
                 // The DS1921 takes its sample rate in whole minutes, so integer division drops
                 // seconds. Example: 90 s gives 1.
-                int sampleRate = Convert.ToInt32(_campagne.IntervalleEnregistrement / 60);
+                int sampleRate = _campagne.IntervalleEnregistrement / 60;
                 _Container21.enableMission(sampleRate);
             }
             // This releases the exclusive adapter lock taken in Identifier. Later calls need
@@ -854,12 +853,12 @@ namespace KT20
                     {
                         int value = 0;
                         Campagnes.Point Pt = new Campagnes.Point();
-                        value = _Container41.getMissionSampleAsInteger(0, (long)i);
+                        value = _Container41.getMissionSampleAsInteger(0, i);
                         if (value < 0) value = value + 256;
                         // Each raw sample is a 0.5-degree step above (minTemperature - 1), plus
                         // the campaign offset, then clamped to the device range. Example: min -40,
                         // raw 100, offset 0 gives -40 - 1 + 50 = 9.
-                        Pt.Valeur = System.Convert.ToSingle(minTemperature - 1 + 0.5f * value + _offsetCampagne);
+                        Pt.Valeur = minTemperature - 1 + 0.5f * value + _offsetCampagne;
                         if (Pt.Valeur > maxTemperature)
                         {
                             Pt.Valeur = maxTemperature;
