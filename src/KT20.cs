@@ -486,9 +486,7 @@ namespace KT20
                 _campagne.NbPoints = Convert.ToUInt32(Math.Min(_campagne.NombreValeursMax, _Container21.getMissionSamplesCounter(_etat)));
                 _campagne.MethodeEnregistrement = Protocoles.Norneren.Module_Kistock2015.ModeEnregistrement.FIXE;
                 _campagne.ConditionDepart = Protocoles.Norneren.Module_Kistock2015.ConditionDepart.BOUTON;
-                // Bit 0x20 of status register 0x214 is the mission-in-progress bit, as in
-                // STATUS_REGISTER_BITS_DS1921.
-                if (_Container21.getFlag(0x214, 0x20, _etat))
+                if (_Container21.getFlag(0x214, (sbyte)STATUS_REGISTER_BITS_DS1921.MISSION_IN_PROGRESS_FLAG, _etat))
                 {
                     _campagne.Etat = Protocoles.Norneren.Module_Kistock2015.EtatCampagne.EN_COURS;
                 }
@@ -510,7 +508,7 @@ namespace KT20
                     _campagne.DateDepart = new DateTime(1970, 1, 1).AddMilliseconds(DebutEnregistrement.getTimeInMillis()).ToLocalTime();
                 }
 
-                if (_Container21.getFlag(0x20E, 0x08, _etat))
+                if (_Container21.getFlag(0x20E, (sbyte)CONTROL_REGISTER_BITS_DS1921.ROLLOVER_ENABLE_FLAG, _etat))
                 {
                     _campagne.ConditionArret = Protocoles.Norneren.Module_Kistock2015.ConditionArret.ECRASEMENT_DONNEES;
                 }
@@ -537,18 +535,18 @@ namespace KT20
                 _alarmeActive = false;
                 if (_Container21.hasTemperatureAlarms())
                 {
-                    if (_Container21.getFlag(0x20E, 4))
+                    if (_Container21.getFlag(0x20E, (sbyte)CONTROL_REGISTER_BITS_DS1921.TEMP_LOW_SEARCH_FLAG))
                     {
                         _alarmeActive = true;
-                        if (_Container21.getFlag(0x214, 4))
+                        if (_Container21.getFlag(0x214, (sbyte)STATUS_REGISTER_BITS_DS1921.TEMPERATURE_LOW_FLAG))
                         {
                         }
 
                     }
-                    if (_Container21.getFlag(0x20E, 2))
+                    if (_Container21.getFlag(0x20E, (sbyte)CONTROL_REGISTER_BITS_DS1921.TEMP_HIGH_SEARCH_FLAG))
                     {
                         _alarmeActive = true;
-                        if (_Container21.getFlag(0x214, 2))
+                        if (_Container21.getFlag(0x214, (sbyte)STATUS_REGISTER_BITS_DS1921.TEMPERATURE_HIGH_FLAG))
                         {
                         }
                     }
@@ -785,9 +783,8 @@ namespace KT20
                 Mem.write(224, pageData, 0, pageData.Length); // Temperature Offsets = 0x0E0
 
                 _etat = _Container21.readDevice();
-                // Bit 0x08 of control register 0x20E is the rollover enable, set only for the
-                // overwrite stop condition.
-                _Container21.setFlag(0x20E, 0x08, _campagne.ConditionArret == Protocoles.Norneren.Module_Kistock2015.ConditionArret.ECRASEMENT_DONNEES, _etat);
+                // The rollover enable is set only for the overwrite stop condition.
+                _Container21.setFlag(0x20E, (sbyte)CONTROL_REGISTER_BITS_DS1921.ROLLOVER_ENABLE_FLAG, _campagne.ConditionArret == Protocoles.Norneren.Module_Kistock2015.ConditionArret.ECRASEMENT_DONNEES, _etat);
 
                 _Container21.setTemperatureAlarm(1, _campagne.Voies[0].SeuilHaut.Valeur - _offsetActuel, _etat);
                 _Container21.setFlag(0x20E, (sbyte)CONTROL_REGISTER_BITS_DS1921.TEMP_HIGH_SEARCH_FLAG, _campagne.Voies[0].SeuilHaut.Activer, _etat);
