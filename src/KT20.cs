@@ -410,8 +410,7 @@ namespace KT20
                 _campagne.MethodeEnregistrement = Protocoles.Norneren.Module_Kistock2015.ModeEnregistrement.FIXE;
 
                 _campagne.ConditionDepart = Protocoles.Norneren.Module_Kistock2015.ConditionDepart.BOUTON;
-                DateTime origine = new DateTime(1970, 1, 1);
-                DateTime origineKT20 = origine.AddMilliseconds(_Container41.getClock(_etat));
+                DateTime origineKT20 = new DateTime(1970, 1, 1).AddMilliseconds(_Container41.getClock(_etat));
 
                 int delayC = 0, delayD = 0, missionStartDelay = 0;
                 delayC = Owc41ReadByte(_Container41, 0x216);
@@ -475,8 +474,7 @@ namespace KT20
             {
                 com.dalsemi.onewire.container.OneWireContainer21 _Container21 = _container as com.dalsemi.onewire.container.OneWireContainer21;
                 _etat = _Container21.readDevice();
-                DateTime origine = new DateTime(1970, 1, 1);
-                DateTime origineKT20 = origine.AddMilliseconds(_Container21.getClock(_etat));
+                DateTime origineKT20 = new DateTime(1970, 1, 1).AddMilliseconds(_Container21.getClock(_etat));
 
                 int MissionSampleRate = _Container21.getSampleRate(_etat);
                 if (MissionSampleRate < 0) MissionSampleRate = 256 + MissionSampleRate;
@@ -672,7 +670,6 @@ namespace KT20
                 _etat = _Container41.readDevice();
                 _Container41.setFlag(0x13, 0x04, false, _etat);
 
-                double defMaxTemp = _Container41.getMaxTemperature();
                 // The offset is removed so the device compares raw readings. The extra 0.25 is
                 // added to both thresholds before writing.
                 double targLow = _campagne.Voies[0].SeuilBas.Valeur - _offsetActuel + 0.25;
@@ -838,7 +835,6 @@ namespace KT20
                 if (_container is com.dalsemi.onewire.container.OneWireContainer41)
                 {
                     com.dalsemi.onewire.container.OneWireContainer41 _Container41 = _container as com.dalsemi.onewire.container.OneWireContainer41;
-                    sbyte[] Buffer = new sbyte[0];
                     float minTemperature = System.Convert.ToSingle(_Container41.getMinTemperature());
                     float maxTemperature = System.Convert.ToSingle(_Container41.getMaxTemperature());
 
@@ -882,18 +878,12 @@ namespace KT20
 
                     java.util.Calendar MissionTimestamp = _Container21.getMissionTimeStamp(_etat);
                     //je rajoute la ligne qui en cas de création depuis un appareil il faut transformer la valeur UTC en valeur locale
-                    DateTime origine2 = new DateTime(1970, 1, 1);
-                    DateTime origine2Datekt20 = origine2.AddMilliseconds(MissionTimestamp.getTimeInMillis());
-                    DateTime missionStartDate = origine2Datekt20.ToLocalTime();
-                    short _sampleRate = 0;
+                    DateTime missionStartDate = new DateTime(1970, 1, 1).AddMilliseconds(MissionTimestamp.getTimeInMillis()).ToLocalTime();
                     sbyte[] rawLogArray = new sbyte[0];
 
                     // The first log entry is offset from the mission timestamp by
                     // getFirstLogOffset, in milliseconds.
                     missionStartDate = missionStartDate.AddMilliseconds(_Container21.getFirstLogOffset(_etat));
-                    _sampleRate = System.Convert.ToInt16(_Container21.getSampleRate(_etat));
-                    // Rates above 127 come back negative as sbyte and are shifted back to 0..255.
-                    if (_sampleRate < 0) _sampleRate = (short)(256 + _sampleRate); //Pour information cela ne pouvait pas fonctionner pour un sample rate de 2. Maintenant c'est OK
                     rawLogArray = _Container21.getTemperatureLog(_etat);
 
                     _campagne.Voies[0].Valeurs = new Campagnes.Point[(int)_campagne.NbPoints];
