@@ -107,7 +107,7 @@ namespace KT20
             Resultat resultat = Resultat.OK;
             sbyte[] Buffer = new sbyte[0];
             java.util.Enumeration MemoryBankList = null;
-            string SignatureR001 = "";
+            string Signature = "";
 
             //Ouverture de la communication
             try
@@ -182,9 +182,9 @@ namespace KT20
                         {
                             value = (short)(256 + value);
                         }
-                        SignatureR001 = SignatureR001 + (char)value;
+                        Signature = Signature + (char)value;
                     }
-                    if (SignatureR001 == new string(new char[] { (char)0x4B, (char)0x49, (char)0x4D, (char)0x4F }))
+                    if (Signature == new string(new char[] { (char)0x4B, (char)0x49, (char)0x4D, (char)0x4F }))
                     {
                         if (ReadPageCRC(_mem, 6, false, Buffer, 0))
                         {
@@ -372,14 +372,14 @@ namespace KT20
                 valf = System.Convert.ToSingle(Math.Round((Voie.SeuilBas.Valeur / 5f), 1));
                 Voie.SeuilBas.Valeur = valf * 5f;
 
-                int ReadedValue1;
-                int ReadedValue2;
-                ReadedValue1 = Owc41ReadByte(_Container41, 0x206);
-                ReadedValue2 = Owc41ReadByte(_Container41, 0x207);
-                if (ReadedValue1 < 0)
-                    ReadedValue1 = 256 + ReadedValue1;
-                if (ReadedValue2 < 0)
-                    ReadedValue2 = 256 + ReadedValue2;
+                int intervalLowByte;
+                int intervalHighByte;
+                intervalLowByte = Owc41ReadByte(_Container41, 0x206);
+                intervalHighByte = Owc41ReadByte(_Container41, 0x207);
+                if (intervalLowByte < 0)
+                    intervalLowByte = 256 + intervalLowByte;
+                if (intervalHighByte < 0)
+                    intervalHighByte = 256 + intervalHighByte;
 
                 // Bit 0x02 of 0x212 decides whether the stored interval is in seconds or in
                 // minutes. The minutes case is multiplied by 60 below.
@@ -387,12 +387,12 @@ namespace KT20
                 {
                     // The interval is 16-bit little-endian: low byte at 0x206, high byte at 0x207.
                     // Example: 0x2C and 0x01 give 44 + 256 = 300.
-                    _campagne.IntervalleEnregistrement = ReadedValue1 + 256 * ReadedValue2;
+                    _campagne.IntervalleEnregistrement = intervalLowByte + 256 * intervalHighByte;
                     _campagne.IntervalleMesure = _campagne.IntervalleEnregistrement;
                 }
                 else
                 {
-                    _campagne.IntervalleEnregistrement = (ReadedValue1 + 256 * ReadedValue2) * 60; // LireIntervalleMesure() retourne des minutes
+                    _campagne.IntervalleEnregistrement = (intervalLowByte + 256 * intervalHighByte) * 60; // LireIntervalleMesure() retourne des minutes
                     _campagne.IntervalleMesure = _campagne.IntervalleEnregistrement;
                 }
 
@@ -799,8 +799,8 @@ namespace KT20
                 if (_campagne.ConditionDepart == Protocoles.Norneren.Module_Kistock2015.ConditionDepart.DATE_HEURE)
                 {
                     // Past dates are clamped to 0, which means an immediate start.
-                    int dm = Math.Max(0, Convert.ToInt32((_campagne.DateDepart - DateTime.Now).TotalMinutes));
-                    _Container21.setMissionStartDelay(dm, _etat);
+                    int missionStartDelay = Math.Max(0, Convert.ToInt32((_campagne.DateDepart - DateTime.Now).TotalMinutes));
+                    _Container21.setMissionStartDelay(missionStartDelay, _etat);
                 }
                 _Container21.setClockRunEnable(true, _etat);
                 _Container21.setClockAlarmEnable(false, _etat);
