@@ -349,13 +349,13 @@ namespace KT20
                 bool alarmEnabled = false;
                 if (_Container41.hasTemperatureAlarms()) // The DS1922L contains 2 threshold. Look it we have a temperature alarmes
                 {
-                    // Bits 0x01 and 0x02 of register 0x210 are read as the high and low alarm
-                    // enables. Either one turns on both thresholds.
-                    if (_Container41.getFlag(0x210, 0x01)) // High temperature alarm enabled.
+                    // Bits 0x01 and 0x02 of register 0x210 are the low and high alarm enables, as
+                    // EcrireConfiguration writes them. Either one turns on both thresholds.
+                    if (_Container41.getFlag(0x210, 0x01)) // Low temperature alarm enabled.
                         alarmEnabled = true;
 
                     if (!alarmEnabled)
-                        if (_Container41.getFlag(0x210, 0x02)) // Low temperature alarm enabled.
+                        if (_Container41.getFlag(0x210, 0x02)) // High temperature alarm enabled.
                             alarmEnabled = true;
                 }
 
@@ -383,7 +383,7 @@ namespace KT20
 
                 // Bit 0x02 of 0x212 decides whether the stored interval is in seconds or in
                 // minutes. The minutes case is multiplied by 60 below.
-                if (_Container41.getFlag(0x212, 0x02)) //MemoryClearedFlag in seconds
+                if (_Container41.getFlag(0x212, 0x02)) // Interval in seconds
                 {
                     // The interval is 16-bit little-endian: low byte at 0x206, high byte at 0x207.
                     // Example: 0x2C and 0x01 give 44 + 256 = 300.
